@@ -32,7 +32,7 @@ namespace WaterparkSnacks
             if (t < bite * (_bitesDone + 1)) return;
             _bitesDone++;
             SpawnCrumbs(p);
-            if (_eatTr != null) _eatTr.localScale = _baseScale * (1f - _bitesDone / 3f);
+            _eatTr.localScale = _baseScale * (1f - _bitesDone / 3f);
             if (_bitesDone < 3) return;
             if (_mode == Mode.Held && inv.HasItem(_heldSO)) inv.RemoveTemporaryItem();
             Stop(p, true);
