@@ -229,8 +229,6 @@ namespace WaterparkSnacks
             // matches a food word.
             bool have = inv != null && so != null && so.Slot == EItemSlot.Hand
                         && so.ItemPrefab != null && IsFoodKey(SoKey(so));
-            // One unit is consumed before the branch below. The log reports stock minus one.
-            shop.RequestStockConsume_Rpc(true);              // official stock refresh, mirrors vanilla
             _what = Title(ShopKey(shop));
             if (have)
             {
@@ -262,6 +260,8 @@ namespace WaterparkSnacks
                 }
                 else if (!StartBoneFood(p, shop.FoodItemPrefab, 0f)) return;   // no bone either: untouched
             }
+            // One unit is consumed once the food is on its way. The log reports stock minus one.
+            shop.RequestStockConsume_Rpc(true);              // official stock refresh, mirrors vanilla
             // Clearing the targets keeps the next frames from starting a second meal.
             _target = null; _heldTarget = null;
             // The tail of the log line names which of the three paths was taken.

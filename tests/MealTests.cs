@@ -57,8 +57,16 @@ public class MealTests
     {
         var park = Start("burger_stand");
         Object.Destroy(park.Hotdog);
+        var bones = park.Player.Animator.bones;
+        var hand = bones[HumanBodyBones.RightHand];
+        bones.Remove(HumanBodyBones.RightHand);
         PressE();
-        Assert.Equal(park.Player.Animator.GetBoneTransform(HumanBodyBones.RightHand), Food().transform.parent);
+        PressE();
+        Assert.Equal(2, park.Stall.CurrentStockCount);      // nothing to eat on: the stall keeps its stock
+        bones[HumanBodyBones.RightHand] = hand;
+        PressE();
+        Assert.Equal(hand, Food().transform.parent);
+        Assert.Equal(1, park.Stall.CurrentStockCount);
         Frames(4.1f);
         Assert.Null(Food());
         Assert.Equal(1.2f, Speed(park));
