@@ -478,7 +478,7 @@ namespace WaterparkSnacks
         static void Undress()
         {
             // Each renderer hidden by Dress is turned back on. Destroyed ones are skipped.
-            foreach (var r in _hidden) if (r != null) r.enabled = false == false ? r.enabled = true : true;
+            foreach (var r in _hidden) if (r != null) r.enabled = true;
             _hidden.Clear();
             if (_carrierShown != null) UnityEngine.Object.Destroy(_carrierShown);
             _carrierShown = null;
