@@ -171,8 +171,8 @@ namespace WaterparkSnacks
             // -1 sets every layer bit. The player's own layer is removed if it exists, along with
             // Unity's built-in layer 2.
             int mask = -1;
-            int pl = LayerMask.NameToLayer("PlayerController");
-            if (pl >= 0) mask &= ~(1 << pl);
+            int playerLayer = LayerMask.NameToLayer("PlayerController");
+            if (playerLayer >= 0) mask &= ~(1 << playerLayer);
             mask &= ~(1 << 2);                                                // Ignore Raycast
             // Triggers are ignored so trigger volumes around a stall do not stop the ray. Range is
             // the Reach setting.
@@ -329,28 +329,27 @@ namespace WaterparkSnacks
                 // two-bone IK: right upper arm->forearm->hand swing toward the mouth, so the elbow
                 // just bends. Both bones keep their length. Bones are found via the humanoid rig.
                 var anim = p.Animator;
-                Transform shoulder = null, arm = null, wrist = null;
+                Transform shoulder = null, forearm = null, wrist = null;
                 if (anim != null && anim.isHuman)
                 {
                     shoulder = anim.GetBoneTransform(HumanBodyBones.RightUpperArm);
-                    arm = anim.GetBoneTransform(HumanBodyBones.RightLowerArm);
+                    forearm = anim.GetBoneTransform(HumanBodyBones.RightLowerArm);
                     wrist = anim.GetBoneTransform(HumanBodyBones.RightHand);
                 }
                 Vector3 itemNow = _eatTr.position;
                 Vector3 mouth = MouthPoint(p);
-                if (shoulder != null && arm != null && wrist != null)
+                if (shoulder != null && forearm != null && wrist != null)
                 {
-                    // Despite its name, sh is the wrist position.
-                    Vector3 sh = wrist.position;
-                    Vector3 held = itemNow - sh;              // item hanging off the hand
+                    Vector3 wristPos = wrist.position;
+                    Vector3 held = itemNow - wristPos;        // item hanging off the hand
                     // An item within 0.35 m of the wrist counts as held. The wrist target is then
                     // shifted so the item, not the wrist, reaches the mouth. For example, with an
                     // item 0.1 m ahead of the wrist and w = 1, the wrist stops 0.1 m short.
                     bool holding = held.magnitude < 0.35f;
-                    Vector3 wristTgt = Vector3.Lerp(sh, mouth - (holding ? held : Vector3.zero), w);
+                    Vector3 wristTgt = Vector3.Lerp(wristPos, mouth - (holding ? held : Vector3.zero), w);
                     // The player's right axis is the bend axis used when the arm is perfectly
                     // straight.
-                    TwoBoneIK(shoulder, arm, wrist, wristTgt, p.transform.right);
+                    TwoBoneIK(shoulder, forearm, wrist, wristTgt, p.transform.right);
                     // Item at the hand but not parented to it: carry it ourselves.
                     if (holding && !_eatTr.IsChildOf(wrist))
                         _eatTr.position = Vector3.Lerp(itemNow, mouth, w);
