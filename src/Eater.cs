@@ -168,12 +168,12 @@ namespace WaterparkSnacks
             if (!HandEmpty(p) || !GameIsFree(p)) return null;     // don't interfere with any menus/holding
             var cam = Camera.main;
             if (cam == null) return null;
-            // -1 sets every layer bit. The player's own layer is removed if it exists, along with
-            // Unity's built-in layer 2.
-            int mask = -1;
+            // Every layer bit is set. The player's own layer is removed if it exists, along with
+            // Unity's built-in Ignore Raycast layer.
+            int mask = Physics.AllLayers;
             int playerLayer = LayerMask.NameToLayer("PlayerController");
             if (playerLayer >= 0) mask &= ~(1 << playerLayer);
-            mask &= ~(1 << 2);                                                // Ignore Raycast
+            mask &= ~Physics.IgnoreRaycastLayer;
             // Triggers are ignored so trigger volumes around a stall do not stop the ray. Range is
             // the Reach setting.
             if (!Physics.Raycast(cam.transform.position, cam.transform.forward, out var hit, _reach.Value, mask,

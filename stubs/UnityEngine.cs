@@ -192,6 +192,8 @@ namespace UnityEngine
 
     public static class Physics
     {
+        public const int AllLayers = -1, IgnoreRaycastLayer = 1 << 2;
+
         /// The nearest enabled collider on the ray within maxDistance, on a layer in layerMask.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask,
                                    QueryTriggerInteraction queryTriggerInteraction)
