@@ -470,8 +470,7 @@ namespace WaterparkSnacks
             // Max keeps a zero scale from dividing by zero.
             _carrierShown.transform.localScale = new Vector3(sz.x / Mathf.Max(gs.x, 1e-4f), sz.y / Mathf.Max(gs.y, 1e-4f), sz.z / Mathf.Max(gs.z, 1e-4f));
             // Put the shown item on the carrier's layer so the player camera draws it.
-            int wantLayer = item.layer;
-            foreach (var t in _carrierShown.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = wantLayer;
+            foreach (var t in _carrierShown.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = item.layer;
         }
 
         static void Undress()
